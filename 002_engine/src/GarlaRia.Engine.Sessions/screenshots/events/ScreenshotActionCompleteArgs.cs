@@ -1,0 +1,8 @@
+using System;
+
+namespace garlaria.engine.screenshots.events {
+
+	public class ScreenshotActionCompleteArgs : EventArgs
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace garlaria.engine.catalog.events
+{
+    public class FetchStopEventArgs : EventArgs
+    {
+    }
+}

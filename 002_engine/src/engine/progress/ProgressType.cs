@@ -1,0 +1,9 @@
+namespace garlaria.engine.progress
+{
+    public enum ProgressType
+    {
+        Fetch,
+        Match,
+        Scan
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace garlaria.engine.scanning.events
+{
+    public class StopScanEventArgs : EventArgs
+    {
+    }
+}

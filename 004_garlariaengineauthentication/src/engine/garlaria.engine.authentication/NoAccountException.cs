@@ -1,0 +1,11 @@
+using System;
+
+namespace garlaria.engine.authentication
+{
+    public class NoAccountException : Exception
+    {
+        public NoAccountException()
+        {
+        }
+    }
+}

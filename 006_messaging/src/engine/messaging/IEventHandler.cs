@@ -1,0 +1,9 @@
+using System;
+
+namespace garlaria.engine.messaging
+{
+    public interface IEventHandler<T> where T : EventArgs
+    {
+        void HandleMessage(T message);
+    }
+}
