@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 
 using garlaria.engine.api;
+using garlaria.engine.authentication;
 using garlaria.engine.catalog;
 using garlaria.engine.config;
 using garlaria.engine.data.sessions;
@@ -35,7 +36,7 @@ namespace garlaria
             {
                 container.Register(Component.For<IProcessHelper>().ImplementedBy<OSXProcessHelper>().LifeStyle.Transient);
             }
-            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 container.Register(Component.For<IProcessHelper>().ImplementedBy<WindowsProcessHelper>().LifeStyle.Transient);
             }
@@ -58,6 +59,7 @@ namespace garlaria
         {
             var baseUrlDependency = Castle.MicroKernel.Registration.Dependency.OnValue("baseUrl", Configuration.ApiServer);
             container.Register(Component.For<IApi>().ImplementedBy<Server>().DependsOn(baseUrlDependency).LifeStyle.Singleton);
+            container.Register(Component.For<IAuthentication>().ImplementedBy<Authentication>().LifeStyle.Singleton);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace garlaria.engine
         {
             InstalledGame result;
             
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 result = new WindowsInstalledGame(game, fullPath, matchedDirectory);
             }

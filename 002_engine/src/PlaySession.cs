@@ -51,7 +51,7 @@ namespace garlaria.engine.sessions
         {
             get
             {
-                return Status == SessionStatus.Completed;
+                return Status == SessionStatus.Complete;
             }
         }
 
@@ -122,7 +122,7 @@ namespace garlaria.engine.sessions
 
         public void FinishSession(DateTime? endDateTime = null)
         {
-            Status = SessionStatus.Completed;
+            Status = SessionStatus.Complete;
             EndDateTime = endDateTime ?? DateTime.UtcNow;
             Duration = EndDateTime.Value - StartDateTime;
  

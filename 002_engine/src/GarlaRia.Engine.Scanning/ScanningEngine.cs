@@ -42,7 +42,7 @@ namespace garlaria.engine.scanning {
 
 		public ScanningEngine()
 		{
-			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
+			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux)) {
 				matchingProcess = new WindowsGameFileMatcher();
 			}
 			else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) {
@@ -134,6 +134,7 @@ namespace garlaria.engine.scanning {
 		private async Task PerformScan()
 		{
 			currentStatus = ScanProgress.Start();
+			matchingProcess.IsCancelRequested = false;
 			await GameCatalog.Refresh();
 			var drives = MonitoredDrives.Drives;
 			var watch = new Stopwatch();

@@ -35,17 +35,17 @@ namespace garlaria.engine.web
 
             switch (message.Action)
             {
-                case PlaySessionActions.Started:
-                case PlaySessionActions.Activated:
+                case PlaySessionActions.Opened:
+                case PlaySessionActions.Updated:
                     type = "SESSION_ACTIVE";
                     break;
-                case PlaySessionActions.Ended:
+                case PlaySessionActions.Closed:
                     type = "SESSION_CLOSED";
                     break;
                 case PlaySessionActions.Submitted:
                     type = "SESSION_SUBMITTED";
                     break;
-                case PlaySessionActions.SubmitPending:
+                case PlaySessionActions.Submitting:
                     type = "SESSION_SUBMITTING";
                     break;
             }

@@ -101,7 +101,7 @@ namespace garlaria.engine.sessions.submission {
 				logger.Debug($"Session popped from the submission queue.  There are {queue.Count} sessions remaining in queue");
 				logger.Debug($"Preparing to submit session {session.Id} for {session.Game.Name} from {session.Game.Directory}");
 				try {
-					session.Status = SessionStatus.Saving;
+					session.Status = SessionStatus.Submitting;
 					_messageBus?.SendMessage(new PlaySessionEventArgs(session, PlaySessionActions.Submitting));
 
 					var postResponse = await CallSubmissionApiAndUploadScreenshots(session);
@@ -147,7 +147,7 @@ namespace garlaria.engine.sessions.submission {
 			}
 
 			var sessionResponse = response.Data;
-			playSession.Status = SessionStatus.Synced;
+			playSession.Status = SessionStatus.Submitted;
 			playSession.RemoteId = sessionResponse.Id;
 
 			if (playSession.Screenshots.Count > 0) {

@@ -40,7 +40,7 @@ namespace garlaria.engine.config
                 LocalPort = 45000;
             }
 
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 UpdateUrl = "https://garlaria-production.s3.amazonaws.com/client/windows";
             }

@@ -26,5 +26,8 @@ namespace garlaria.engine.thirdparty
         [JsonProperty("genres")]
         [Swan.Formatters.JsonProperty("genres", false)]
         public List<string> Genres { get; internal set; }
+        [JsonProperty("steamId")]
+        [Swan.Formatters.JsonProperty("steamId", false)]
+        public string SteamId { get; set; }
     }
 }

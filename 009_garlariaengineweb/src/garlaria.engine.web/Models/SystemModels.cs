@@ -81,7 +81,7 @@ namespace garlaria.engine.web.system
 
             if (lastIndex >= 0)
             {
-                int appIndex = processInfo.FullName.LastIndexOf(System.IO.Path.DirectorySeparatorChar, lastIndex - 1);
+                int appIndex = lastIndex > 0 ? processInfo.FullName.LastIndexOf(System.IO.Path.DirectorySeparatorChar, lastIndex - 1) : -1;
 
                 ExtendedPath = processInfo.FullName.Substring(appIndex >= 0 ? appIndex + 1 : lastIndex + 1);
             }

@@ -56,6 +56,7 @@ namespace garlaria.engine.web
                         .WithController<ScanController>()
                         .WithController<SettingsController>()
                         .WithController<IGDBController>()
+                        .WithController<GiantBombController>()
                         .WithController<ScreenshotController>()
                         .WithController<SessionsController>()
             );

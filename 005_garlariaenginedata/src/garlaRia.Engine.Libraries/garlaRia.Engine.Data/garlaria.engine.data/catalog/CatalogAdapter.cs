@@ -195,7 +195,7 @@ namespace garlaria.engine.data.catalog
         {
             get
             {
-                return string.Format("{0}|{1}", ExternalId, Directory);
+                return string.Format("{0}:{1}", ExternalId, Directory);
             }
         }
 

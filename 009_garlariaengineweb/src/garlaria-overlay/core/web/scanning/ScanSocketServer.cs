@@ -8,7 +8,7 @@ namespace garlaria.engine.web.scanning
 {
     public class ScanSocketServer : WebSocketBehavior
     {
-        private static readonly ILogger logger = Log.ForContext<ScanSocketServer>();
+        private static readonly ILogger logger = Serilog.Log.ForContext<ScanSocketServer>();
         private SocketEventSource eventSource;
 
         public ScanSocketServer()

@@ -8,7 +8,7 @@ namespace garlaria.engine.web.sessions
 {
     public class SessionSocketServer : WebSocketBehavior
     {
-        private static readonly ILogger logger = Log.ForContext<SessionSocketServer>();
+        private static readonly ILogger logger = Serilog.Log.ForContext<SessionSocketServer>();
         private SocketEventSource eventSource;
 
         public SessionSocketServer()

@@ -56,11 +56,11 @@ namespace garlaria.engine.web.sessions
             {
                 if (active.ToLower() == "false")
                 {
-                    predicate = x => x.Status != (int)SessionStatus.Started;
+                    predicate = x => x.Status != (int)SessionStatus.Active;
                 }
                 else if (active.ToLower() == "true")
                 {
-                    predicate = x => x.Status == (int)SessionStatus.Started;
+                    predicate = x => x.Status == (int)SessionStatus.Active;
                 }
             }
 
@@ -77,7 +77,7 @@ namespace garlaria.engine.web.sessions
         [Route(HttpVerbs.Post, "/sessions/submit")]
         public void SubmitAllSessions()
         {
-            var sessions = Adapter.ListFinishedUnsubmitted().Select(PlaySessionFactory.Create);
+            var sessions = Adapter.ListFinishedUnsubmitted().Select(PlaySessionFactory.Create).Where(x => x != null);
             SessionSubmissionQueue.LoadQueue(sessions);
         }
 
@@ -91,10 +91,10 @@ namespace garlaria.engine.web.sessions
                 throw HttpException.NotFound("Unable to locate the session with an ID of " + id);
             }
 
-            if (session.Status != (int)SessionStatus.Ended)
+            if (session.Status != (int)SessionStatus.Complete)
             {
                 throw HttpException.BadRequest(
-                    $"The session must be set to {SessionStatus.Ended} to submit.  It is currently {(SessionStatus)session.Status}");
+                    $"The session must be set to {SessionStatus.Complete} to submit.  It is currently {(SessionStatus)session.Status}");
             }
 
             var dataSession = PlaySessionFactory.Create(session);

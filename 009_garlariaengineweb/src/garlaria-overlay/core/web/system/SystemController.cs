@@ -69,7 +69,7 @@ namespace garlaria.engine.web.system
         }
 
         [Route(HttpVerbs.Get, "/system/info")]
-        public SystemInfo GetSystemInfo()
+        public engine.system.SystemInfo GetSystemInfo()
         {
             return SystemInfoProvider.Get();
         }

@@ -8,7 +8,7 @@ namespace garlaria.engine.web.system
 {
     public class SystemSocketServer : WebSocketBehavior
     {
-        private static readonly ILogger logger = Log.ForContext<SystemSocketServer>();
+        private static readonly ILogger logger = Serilog.Log.ForContext<SystemSocketServer>();
         private SocketEventSource eventSource;
 
         public SystemSocketServer()

@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+
+namespace garlaria.engine.api.users
+{
+    public class User
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+
+        [JsonProperty("userName")]
+        public string UserName { get; set; }
+
+        [JsonProperty("avatar")]
+        public string Avatar { get; set; }
+
+        [JsonProperty("token")]
+        public string Token { get; set; }
+    }
+}
+
+namespace garlaria.engine.api.auth
+{
+    public class Secrets
+    {
+        [JsonProperty("clientId")]
+        [Swan.Formatters.JsonPropertyAttribute("clientId", false)]
+        public string ClientId { get; set; }
+
+        [JsonProperty("redirectUrl")]
+        [Swan.Formatters.JsonPropertyAttribute("redirectUrl", false)]
+        public string RedirectUrl { get; set; }
+    }
+}
