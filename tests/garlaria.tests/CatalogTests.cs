@@ -80,6 +80,11 @@ namespace garlaria.tests
             try
             {
                 await ProgramFixture.Eventually(async () => (await program.Get("api/catalog")).Any(g => ((string)g["directory"]).StartsWith(drive)) ? null : "removed");
+                using (var progress = await program.Listen("/server/scanner"))
+                {
+                    await program.Put("api/scan/true");
+                    await progress.Next(m => (string)m["type"] == "PROGRESS_COMPLETED"); // the drive stays monitored, but scans pass it over
+                }
             }
             finally
             {

@@ -83,7 +83,7 @@ namespace garlaria.tests
             return result;
         }
 
-        public Task<JToken> Login() => Send(HttpMethod.Post, $"auth/login/{Provider}/{ProviderId}").ContinueWith(t => t.Result.Body);
+        public async Task<JToken> Login() => (await Send(HttpMethod.Post, $"auth/login/{Provider}/{ProviderId}")).Body;
 
         // A new monitored drive holding the given games ("Folder/file.exe"), each a copy of sleep
         public async Task<string> CreateDrive(string name, params string[] games)

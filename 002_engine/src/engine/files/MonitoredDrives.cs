@@ -21,7 +21,8 @@ namespace garlaria.engine.files
         // The singletons that hold this read the saved drives at each use
         private List<string> CurrentDrives => changedDrives ?? adapter.Get().MonitoredDrives ?? new List<string>();
 
-        public List<DriveInfo> Drives => CurrentDrives.Select(d => new DriveInfo(d)).ToList();
+        // The monitored drives that can be read now; one that was unplugged is left out
+        public List<DriveInfo> Drives => CurrentDrives.Select(d => new DriveInfo(d)).Where(d => d.IsReady).ToList();
 
         public bool IsFileInMonitoredPath(string path)
         {
