@@ -80,7 +80,11 @@ namespace garlaria.engine.monitors.files
             {
                 var watcher = new FileSystemWatcher(drive) { IncludeSubdirectories = true };
                 watcher.Created += (sender, args) => OnCreated(args.FullPath);
-                watcher.Renamed += (sender, args) => OnCreated(args.FullPath);
+                watcher.Renamed += (sender, args) =>
+                {
+                    OnDeleted(args.OldFullPath);
+                    OnCreated(args.FullPath);
+                };
                 watcher.Deleted += (sender, args) => OnDeleted(args.FullPath);
                 watcher.EnableRaisingEvents = true;
                 watchers[drive] = watcher;
