@@ -52,6 +52,7 @@ namespace garlaria.tests
         [Fact]
         public async Task FileMonitor_GameInstalledOrRemovedWhileRunning_ChangesTheCatalog()
         {
+            await program.Send(HttpMethod.Post, "api/catalog/refresh"); // new files are matched against the stored master catalog
             var drive = await program.CreateDrive("watched");
             await Task.Delay(6000); // the file monitor takes up new drives within five seconds
             using (var catalogSocket = await program.Listen("/server/catalog"))
