@@ -290,11 +290,9 @@ namespace EmbedIO.Files
             _fileSystemPath = Path.GetFullPath(fileSystemPath);
         }
 
-        public bool ContentCaching { get; private set; }
-
+        // Files are read at each request; the front end's folder is small, so nothing is kept in memory.
         public FileModule WithContentCaching(bool value)
         {
-            ContentCaching = value;
             return this;
         }
 
