@@ -49,8 +49,9 @@ namespace garlaria.host
                 return;
             }
 
+            var command = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? $"{Environment.ProcessPath} {Assembly.GetEntryAssembly().Location}" : Environment.ProcessPath;
             Directory.CreateDirectory(folder);
-            File.WriteAllText(entry, $"[Desktop Entry]\nType=Application\nName=GarlaRia\nExec={Environment.ProcessPath}\n");
+            File.WriteAllText(entry, $"[Desktop Entry]\nType=Application\nName=GarlaRia\nExec={command}\n");
         }
 
         public Task<bool> IsUpdateAvailableAsync()
