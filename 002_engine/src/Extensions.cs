@@ -9,8 +9,8 @@ namespace garlaria.engine
         {
             StringBuilder builder = new StringBuilder();
 
-            if (duration.Hours > 0)
-                builder.AppendFormat("{0} h", duration.Hours);
+            if (duration.TotalHours >= 1)
+                builder.AppendFormat("{0} h", (int)duration.TotalHours);
 
             if (duration.Minutes > 0)
                 builder.AppendFormat(" {0} m", duration.Minutes);

@@ -141,7 +141,7 @@ namespace garlaria.engine.sessions
             }
             catch (Exception ex)
             {
-                logger.Warning("Encountered an unexpected exception attempting to load screenshots on the session", ex);
+                logger.Warning(ex, "Encountered an unexpected exception attempting to load screenshots on the session");
             }
         }
 

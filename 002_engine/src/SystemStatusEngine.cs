@@ -78,18 +78,25 @@ namespace garlaria.engine.system
         {
             Logger.Debug("Checking for updates");
 
-            IsUpgradeAvailable = await _nativeMethods.IsUpdateAvailableAsync();
-
-            if (IsUpgradeAvailable)
+            try
             {
-                string currentInstaller = await _nativeMethods.GetCurrentInstaller();
+                IsUpgradeAvailable = await _nativeMethods.IsUpdateAvailableAsync();
 
-                Logger.Information($"An upgraded version is available at {currentInstaller}");
-                _messageBus?.SendMessage(new StatusChangeEventArgs("update"));
+                if (IsUpgradeAvailable)
+                {
+                    string currentInstaller = await _nativeMethods.GetCurrentInstaller();
+
+                    Logger.Information($"An upgraded version is available at {currentInstaller}");
+                    _messageBus?.SendMessage(new StatusChangeEventArgs("update"));
+                }
+                else
+                {
+                    Logger.Debug("You are currently running the most recent version of the client");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                Logger.Debug("You are currently running the most recent version of the client");
+                Logger.Warning(ex, "Unable to check for updates");
             }
         }
     }

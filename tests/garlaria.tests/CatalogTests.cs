@@ -41,6 +41,8 @@ namespace garlaria.tests
             Assert.True(stored.IsIgnored);
             Assert.True(stored.IsFavorite);
             Assert.Equal(shots, stored.ScreenShotPath);
+            Assert.True((bool)(await program.Put($"api/catalog/{id}/ignored/false"))["isFavorite"]);
+            Assert.False((bool)(await program.Put($"api/catalog/{id}/ignored/true"))["isFavorite"]);
 
             Assert.Equal("g-quarry", (string)(await program.Put($"api/catalog/{id}/match/g-quarry"))["gameId"]);
             Assert.Equal("g-quarry", ProgramFixture.Resolve<ICatalogAdapter>().GetInstalledGame(exe).ExternalId);

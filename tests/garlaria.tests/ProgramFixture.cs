@@ -53,9 +53,16 @@ namespace garlaria.tests
 
         public string Root { get; }
         public StandInStore Store { get; }
-        public WebApplication StandIn { get; }
+        public WebApplication StandIn { get; private set; }
         public TestEngine Engine { get; }
         public HttpClient Http { get; }
+
+        // A stand-in stopped by a test comes back on the same address, with the same data
+        public async Task RestartStandIn()
+        {
+            StandIn = StandInServer.Create(Store, Configuration.ApiServer.TrimEnd('/'));
+            await StandIn.StartAsync();
+        }
 
         public static T Resolve<T>() => ServiceContainer.Instance.Resolve<T>();
 

@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using garlaria.engine.api.games;
 using garlaria.engine.files;
 using garlaria.engine.games;
+using garlaria.engine.monitors;
 using garlaria.engine.monitors.idle;
 using garlaria.engine.scanning.match;
 using garlaria.engine.sessions;
@@ -72,6 +75,17 @@ namespace garlaria.tests
             Assert.Equal(Path.Combine(root, "Games", "Starfall"), game.Directory);
             Assert.Equal($"g-starfall:{game.Directory}", game.Key);
             Assert.Equal(game.Key, game.ToData().Key);
+        }
+
+        [Fact]
+        public async Task Timer_StoppedRightAfterItStarts_NeverTicks()
+        {
+            var ticks = 0;
+            var timer = CancelableTimer.CreateAndStart(50, () => Interlocked.Increment(ref ticks));
+            Assert.Equal(50, timer.Interval);
+            timer.Stop();
+            await Task.Delay(300);
+            Assert.Equal(0, ticks);
         }
 
         private class ScriptedIdleMonitor : IIdleMonitor

@@ -39,6 +39,20 @@ namespace garlaria.tests
         }
 
         [Fact]
+        public async Task Scan_AskedForTwiceAtOnce_RunsOnce()
+        {
+            await program.CreateDrive("twice", "Harbor/harborlights.exe");
+            using (var progress = await program.Listen("/server/scanner"))
+            {
+                await Task.WhenAll(program.Put("api/scan/true"), program.Put("api/scan/true"));
+                await progress.Next(m => (string)m["type"] == "PROGRESS_COMPLETED");
+                await ProgramFixture.Eventually(async () => (bool)(await program.Get("api/scan"))["IsExecuting"] ? null : "done");
+                await Task.Delay(500);
+                Assert.Single(progress.Messages, m => (string)m["type"] == "PROGRESS_STARTED");
+            }
+        }
+
+        [Fact]
         public async Task Scan_AfterAStoppedScan_StillFindsGames()
         {
             var first = await program.CreateDrive("before-stop", "Harbor/harborlights.exe");

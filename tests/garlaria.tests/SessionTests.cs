@@ -49,7 +49,7 @@ namespace garlaria.tests
                     .FirstOrDefault(s => (string)s.SelectToken("game.id") == "g-starfall" && (DateTime)s["startDate"] >= game.StartTime.ToUniversalTime().AddSeconds(-1)));
                 var sessionId = (string)active["id"];
                 Assert.Equal("first win", (string)(await program.Put($"api/sessions/{sessionId}/comments", "{\"comments\":\"first win\"}"))["comments"]);
-                File.WriteAllBytes(Path.Combine(shots, "victory.png"), screenshot);
+                File.WriteAllBytes(Path.Combine(shots, "victory.jpg"), screenshot);
                 game.WaitForExit();
 
                 await sessions.Next(m => (string)m["type"] == "SESSION_CLOSED" && (string)m["data"]["session"]["id"] == sessionId);
@@ -64,8 +64,11 @@ namespace garlaria.tests
                 var remote = program.Store.Sessions.Single(s => (string)s["id"] == (string)submitted["remoteId"]);
                 Assert.Equal("g-starfall", (string)remote["game"]["id"]);
                 Assert.Equal("first win", (string)remote["comments"]);
-                Assert.Equal("victory.png", (string)remote["screenshots"].AsArray().Single()["name"]);
-                Assert.Equal(screenshot, program.Store.Uploads["u-ada/g-starfall/victory.png"]);
+                Assert.Equal("victory.jpg", (string)remote["screenshots"].AsArray().Single()["name"]);
+                Assert.Equal(screenshot, program.Store.Uploads["u-ada/g-starfall/victory.jpg"]);
+                var shown = await program.Http.GetAsync((string)submitted["screenshots"].Single()["url"]);
+                Assert.Equal("image/jpeg", shown.Content.Headers.ContentType.MediaType);
+                Assert.Equal(screenshot, await shown.Content.ReadAsByteArrayAsync());
             }
         }
 
@@ -126,6 +129,30 @@ namespace garlaria.tests
         }
 
         [Fact]
+        public async Task SubmissionWhileTheServerIsDown_IsSentWhenItIsBack()
+        {
+            await program.Login();
+            var queue = ProgramFixture.Resolve<ISessionSubmissionQueue>();
+            var start = DateTime.UtcNow.AddHours(-5);
+            var offline = Finished("g-harbor", start, start.AddMinutes(20));
+
+            await program.StandIn.StopAsync();
+            try
+            {
+                queue.SubmitSession(offline);
+                await ProgramFixture.Eventually(() => offline.Status == SessionStatus.Submitting ? "tried" : null);
+                await Task.Delay(1500);
+            }
+            finally
+            {
+                await program.RestartStandIn();
+            }
+
+            await ProgramFixture.Eventually(() => offline.Status == SessionStatus.Submitted ? "submitted" : null);
+            Assert.Single(program.Store.Sessions, s => (DateTime)s["startDate"] == start && (string)s["game"]["id"] == "g-harbor");
+        }
+
+        [Fact]
         public async Task SavedSessions_TakeCommentsAndThePrivateFlagAndCanBeDeleted()
         {
             var adapter = ProgramFixture.Resolve<ISessionAdapter>();
@@ -181,11 +208,13 @@ namespace garlaria.tests
                 var ended = Open("g-harbor", Path.Combine(drive, "Harbor"), int.MaxValue, DateTime.UtcNow.AddHours(-2));
                 try
                 {
+                    await program.Put("api/settings/automatic-submission/false"); // so the closed session stays Complete, not queued
                     program.Engine.Reconcile();
                 }
                 finally
                 {
                     monitor.Start();
+                    await program.Put("api/settings/automatic-submission/true");
                 }
 
                 Assert.NotNull(monitor[alive.Id]);

@@ -34,11 +34,9 @@ namespace garlaria.tests
             Assert.False((bool)await program.Get("api/system/updates"));
             Assert.Equal(HttpStatusCode.NotFound, (await program.Send(HttpMethod.Get, "api/system/installer")).Status);
 
-            var shot = Path.Combine(program.Root, "shot.jpg");
-            File.WriteAllBytes(shot, new byte[] { 255, 216, 255, 1 });
-            var response = await program.Http.GetAsync("api/screenshots?file=" + shot);
-            Assert.Equal("image/jpeg", response.Content.Headers.ContentType.MediaType);
-            Assert.Equal(new byte[] { 255, 216, 255, 1 }, await response.Content.ReadAsByteArrayAsync());
+            var outsideScreenshotFolders = Path.Combine(program.Root, "shot.jpg");
+            File.WriteAllBytes(outsideScreenshotFolders, new byte[] { 255, 216, 255, 1 });
+            Assert.Equal(HttpStatusCode.NotFound, (await program.Http.GetAsync("api/screenshots?file=" + outsideScreenshotFolders)).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await program.Http.GetAsync("api/screenshots?file=/no/such/shot.png")).StatusCode);
         }
 

@@ -59,7 +59,7 @@ namespace garlaria.engine.scanning {
 
 		public async Task Scan()
 		{
-			if ((scanTask != null) && (scanTask.Status == TaskStatus.Running)) {
+			if ((scanTask != null) && !scanTask.IsCompleted) {
 				logger.Warning("Scanner is already running");
 				return;
 			}
@@ -67,9 +67,11 @@ namespace garlaria.engine.scanning {
 				tokenSource = new CancellationTokenSource();
 				token = tokenSource.Token;
 				scanTask = Task.Run(() => { return PerformScan(); }, token);
+				await scanTask;
 			}
 			catch (Exception ex) {
 				logger.Error(ex, "An unexpected error occurred scanning for games");
+				currentStatus.Complete();
 			}
 		}
 
@@ -174,6 +176,9 @@ namespace garlaria.engine.scanning {
 						}
 					}
 				}
+				if (token.IsCancellationRequested) {
+					break;
+				}
 				MessageBus?.SendMessage(new DriveScanEventArgs(drive));
 			}
 			watch.Stop();
@@ -201,7 +206,7 @@ namespace garlaria.engine.scanning {
 				return;
 			}
 			logger.Debug($"Performing {scanType}");
-			PerformScan();
+			Scan();
 		}
 
 		private TimeSpan GetTimeUntilNextAutoScan(int autoScanInterval)

@@ -32,7 +32,7 @@ namespace garlaria.engine.web.thirdparty
                 BoxArt = g.Covers?.Large,
                 Thumbnail = g.Covers?.Small,
                 Description = g.Summary,
-                Platforms = g.Platforms.Select(p => p.Name).ToList(),
+                Platforms = g.Platforms?.Select(p => p.Name).ToList(),
                 SteamId = g.SteamId
             }).ToList();
         }

@@ -110,7 +110,7 @@ namespace garlaria.engine.screenshots {
 
 		public async Task UploadObject(string filePath, string url, string contentType)
 		{
-			var httpClient = new HttpClient();
+			using (var httpClient = new HttpClient())
 			using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
 			using (var streamContent = new StreamContent(fileStream)) {
 				streamContent.Headers.Add("Content-Type", contentType);

@@ -74,6 +74,7 @@ namespace garlaria.engine.sessions.submission {
 			}
 			logger.Information("Starting up session submission queue");
 			_uploader = new ScreenshotUploader(_messageBus, _api);
+			source?.Cancel();
 			source = new CancellationTokenSource();
 			token = source.Token;
 			Task.Factory.StartNew(ProcessSubmissionQueueAsync, token);
@@ -89,6 +90,7 @@ namespace garlaria.engine.sessions.submission {
 
 		private async Task ProcessSubmissionQueueAsync()
 		{
+			var token = this.token;
 			while (token.IsCancellationRequested == false) {
 				if (queue.IsEmpty == true) {
 					Thread.Sleep(1000);
@@ -124,6 +126,8 @@ namespace garlaria.engine.sessions.submission {
 				}
 				catch (Exception ex) {
 					logger.Error(ex, $"An unexpected error occurred attempting to submit session {session.Id}");
+					queue.Enqueue(session);
+					Thread.Sleep(1000);
 				}
 				session = null;
 			}

@@ -51,7 +51,7 @@ namespace garlaria.engine.applications
         private string GetMdlsDescription(string application)
         {
             var escapedApplication = application.Replace("\"", "\\\"");
-            var psi = new System.Diagnostics.Process()
+            using var psi = new System.Diagnostics.Process()
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo()
                 {

@@ -23,13 +23,13 @@ namespace garlaria.engine.applications
         
         public override bool Load64BitFlag()
         {
-            var proc = System.Diagnostics.Process.GetProcessById(this.Process.ProcessId);
+            using var proc = System.Diagnostics.Process.GetProcessById(this.Process.ProcessId);
             return nativeMethods.Is64BitProcess(proc);
         }
 
         public override string LoadDescription()
         {
-            var proc = System.Diagnostics.Process.GetProcessById(this.Process.ProcessId);
+            using var proc = System.Diagnostics.Process.GetProcessById(this.Process.ProcessId);
             var desc = string.Empty;
             try 
             { 
@@ -61,7 +61,7 @@ namespace garlaria.engine.applications
 
         public override string LoadImage()
         {
-            var proc = System.Diagnostics.Process.GetProcessById(this.Process.ProcessId);
+            using var proc = System.Diagnostics.Process.GetProcessById(this.Process.ProcessId);
             var iconData = nativeMethods.GetImageFromProcess(proc);
             var b64 = Convert.ToBase64String(iconData);
             return $"data:image/png;base64,{b64}";

@@ -31,8 +31,8 @@ namespace garlaria.engine.thirdparty
                 {
                     Id = g.Id.ToString(),
                     Name = g.Name,
-                    BoxArt = g.Image.SuperUrl,
-                    Thumbnail = g.Image.ThumbUrl,
+                    BoxArt = g.Image?.SuperUrl,
+                    Thumbnail = g.Image?.ThumbUrl,
                     Description = g.Deck ?? g.Description ?? string.Empty,
                     Platforms = g.Platforms.Select(p => p.Name).ToList()
                 }).ToList();
@@ -55,10 +55,10 @@ namespace garlaria.engine.thirdparty
             {
                 Id = g.Id.ToString(),
                 Name = g.Name,
-                BoxArt = g.Image.SuperUrl,
-                Thumbnail = g.Image.ThumbUrl,
+                BoxArt = g.Image?.SuperUrl,
+                Thumbnail = g.Image?.ThumbUrl,
                 Description = g.Deck ?? g.Description ?? string.Empty,
-                Platforms = g.Platforms.Select(p => p.Name).ToList(),
+                Platforms = g.Platforms?.Select(p => p.Name).ToList(),
                 Genres = g.Genres?.Select(p => p.Name).ToList()
             };
         }

@@ -129,7 +129,7 @@ namespace garlaria.engine.catalog
         {
             game.IsIgnored = isIgnored;
 
-            if (!isIgnored)
+            if (isIgnored)
             {
                 game.IsFavorite = false;
             }
@@ -181,7 +181,10 @@ namespace garlaria.engine.catalog
 
         private void AddGameToLocalCatalog(InstalledGame game)
         {
-            Games.TryAdd(game.Key, game);
+            if (!Games.TryAdd(game.Key, game))
+            {
+                return;
+            }
             Adapter.Save(game.ToData());
             this.SendMessage(GameLocated, new InstalledGameEventArgs(game, InstalledGameActions.Located));
         }

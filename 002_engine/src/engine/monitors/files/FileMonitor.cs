@@ -76,9 +76,10 @@ namespace garlaria.engine.monitors.files
 
         private void Watch(string drive)
         {
+            FileSystemWatcher watcher = null;
             try
             {
-                var watcher = new FileSystemWatcher(drive) { IncludeSubdirectories = true };
+                watcher = new FileSystemWatcher(drive) { IncludeSubdirectories = true };
                 watcher.Created += (sender, args) => OnCreated(args.FullPath);
                 watcher.Renamed += (sender, args) =>
                 {
@@ -91,6 +92,7 @@ namespace garlaria.engine.monitors.files
             }
             catch (Exception ex)
             {
+                watcher?.Dispose();
                 logger.Warning(ex, "Unable to watch the drive '{Drive}'", drive);
             }
         }

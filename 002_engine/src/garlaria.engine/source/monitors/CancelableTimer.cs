@@ -47,7 +47,7 @@ namespace garlaria.engine.monitors
         {
             source = new CancellationTokenSource();
             token = source.Token;
-            Task.Factory.StartNew(() => { TimerStart(interval, runOnce); }, token);
+            TimerStart(interval, runOnce);
         }
 
         public virtual void Stop()

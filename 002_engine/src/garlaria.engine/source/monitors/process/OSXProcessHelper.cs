@@ -119,7 +119,7 @@ namespace garlaria.engine.monitors.process
 
         private IEnumerable<Match> GetProcessesInternal()
         {
-            Process p = new Process()
+            using Process p = new Process()
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -144,7 +144,7 @@ namespace garlaria.engine.monitors.process
         {
 	        try
 	        {
-		          Process p = new Process()
+		          using Process p = new Process()
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -176,7 +176,7 @@ namespace garlaria.engine.monitors.process
 	        }
 	        catch (Exception ex)
 	        {
-		        logger.Error(ex.Message, ex);
+		        logger.Error(ex, "Unable to read the arguments of process {Pid}", pid);
 		        return string.Empty;
 	        }
         }

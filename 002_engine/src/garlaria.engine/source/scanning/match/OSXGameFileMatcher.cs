@@ -75,7 +75,7 @@ namespace garlaria.engine.scanning.match
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(ex.Message, ex);
+                    logger.Error(ex, "Unable to match the executable {File}", match.FullName);
                 }
             }
             
@@ -129,7 +129,7 @@ namespace garlaria.engine.scanning.match
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(ex.Message, ex);
+                    logger.Error(ex, "Unable to match the application {File}", match.FullName);
                 }
             }
 
@@ -146,12 +146,12 @@ namespace garlaria.engine.scanning.match
         {
             var list = new List<FileSystemInfo>();
             
-            var process = new System.Diagnostics.Process()
+            using var process = new System.Diagnostics.Process()
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo
                 {
                     FileName = "mdfind",
-                    Arguments = $"-onlyin \"{directory.FullName}\" {query}",
+                    ArgumentList = { "-onlyin", directory.FullName, query },
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     CreateNoWindow = true
@@ -162,8 +162,9 @@ namespace garlaria.engine.scanning.match
             process.Start();
             
             var result = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
             
-            var matches = result.Split('\n');
+            var matches = result.Split('\n', StringSplitOptions.RemoveEmptyEntries);
             
             foreach (var match in matches)
             {
@@ -180,7 +181,7 @@ namespace garlaria.engine.scanning.match
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(ex.Message, ex);
+                    logger.Error(ex, "Unable to read the search result {File}", match);
                 }
             }
 

@@ -63,7 +63,7 @@ namespace garlaria.engine.data.sessions
             }
             catch (Exception x)
             {
-                logger.Warning("An unexpected error occurred saving the play session", x);
+                logger.Warning(x, "An unexpected error occurred saving the play session");
             }
         }
         public void Delete(Guid id)

@@ -39,7 +39,7 @@ namespace garlaria.engine.data.settings
             }
             catch (Exception x)
             {
-                logger.Warning("An unexpected error occurred saving the application settings", x);
+                logger.Warning(x, "An unexpected error occurred saving the application settings");
             }
         }
 

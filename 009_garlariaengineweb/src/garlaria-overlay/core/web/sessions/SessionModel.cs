@@ -31,7 +31,7 @@ namespace garlaria.engine.web.sessions
             Screenshots = data.Screenshots.Select(x => new Screenshot
             {
                 Name = x,
-                Url = $"http://localhost:{engine.config.Configuration.LocalPort}/api/screenshots?file={x}"
+                Url = $"http://localhost:{engine.config.Configuration.LocalPort}/api/screenshots?file={Uri.EscapeDataString(x)}"
             }).ToList();
             IdleTime =
                 data.IdleTime.Select(x => new IdleTime {Duration = x.Duration, IsClosed = x.IsClosed, StartDate = x.StartDateTime}).ToList();
@@ -62,7 +62,7 @@ namespace garlaria.engine.web.sessions
             Screenshots = session.Screenshots.Select(x => new Screenshot
             {
                 Name = x.FullName,
-                Url = $"http://localhost:{engine.config.Configuration.LocalPort}/api/screenshots?file={x.FullName}"
+                Url = $"http://localhost:{engine.config.Configuration.LocalPort}/api/screenshots?file={Uri.EscapeDataString(x.FullName)}"
             }).ToList();
             IdleTime = session.IdleTime.Select(x => new IdleTime { Duration = x.Duration, IsClosed = x.IsClosed, StartDate = x.StartDateTime}).ToList();
             if (session.Game != null)
