@@ -42,8 +42,7 @@ namespace garlaria.tests
             Root = Directory.CreateTempSubdirectory("garlaria-tests-").FullName;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "config")).FullName);
             Store = StandInStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
-            StandIn = StandInServer.Create(Store, Configuration.ApiServer.TrimEnd('/'));
-            StandIn.StartAsync().GetAwaiter().GetResult();
+            StartStandIn().GetAwaiter().GetResult();
 
             Configuration.LocalPort = FreePortPair();
             Engine = new TestEngine();
@@ -57,8 +56,8 @@ namespace garlaria.tests
         public TestEngine Engine { get; }
         public HttpClient Http { get; }
 
-        // A stand-in stopped by a test comes back on the same address, with the same data
-        public async Task RestartStandIn()
+        // The stand-in on the configured address; one that a test stopped comes back with the same data
+        public async Task StartStandIn()
         {
             StandIn = StandInServer.Create(Store, Configuration.ApiServer.TrimEnd('/'));
             await StandIn.StartAsync();

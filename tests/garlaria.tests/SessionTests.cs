@@ -145,7 +145,7 @@ namespace garlaria.tests
             }
             finally
             {
-                await program.RestartStandIn();
+                await program.StartStandIn();
             }
 
             await ProgramFixture.Eventually(() => offline.Status == SessionStatus.Submitted ? "submitted" : null);

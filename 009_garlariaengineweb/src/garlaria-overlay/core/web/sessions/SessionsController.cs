@@ -37,7 +37,7 @@ namespace garlaria.engine.web.sessions
         [Route(HttpVerbs.Get, "/sessions/{id}")]
         public SessionModel GetSession(string id)
         {
-            var sessionId = Guid.TryParse(id, out var parsedId) ? parsedId : Guid.Empty; // an id that is no Guid names no session
+            var sessionId = ToSessionId(id);
             var session = Adapter.Get(sessionId);
             if (session == null)
             {
@@ -70,7 +70,7 @@ namespace garlaria.engine.web.sessions
         [Route(HttpVerbs.Delete, "/sessions/{id}")]
         public void DeleteSession(string id)
         {
-            var sessionId = Guid.TryParse(id, out var parsedId) ? parsedId : Guid.Empty;
+            var sessionId = ToSessionId(id);
             Adapter.Delete(sessionId);
         }
 
@@ -84,7 +84,7 @@ namespace garlaria.engine.web.sessions
         [Route(HttpVerbs.Post, "/sessions/{id}/submit")]
         public void SubmitSession(string id)
         {
-            var sessionId = Guid.TryParse(id, out var parsedId) ? parsedId : Guid.Empty;
+            var sessionId = ToSessionId(id);
             var session = Adapter.Get(sessionId);
             if (session == null)
             {
@@ -104,7 +104,7 @@ namespace garlaria.engine.web.sessions
         [Route(HttpVerbs.Put, "/sessions/{id}/comments")]
         public async Task<SessionModel> UpdateComments(string id)
         {
-            var sessionId = Guid.TryParse(id, out var parsedId) ? parsedId : Guid.Empty;
+            var sessionId = ToSessionId(id);
             var model = await GetUpdateModel();
             if (model == null)
             {
@@ -135,7 +135,7 @@ namespace garlaria.engine.web.sessions
         [Route(HttpVerbs.Put, "/sessions/{id}/private/{isPrivate}")]
         public SessionModel UpdatePrivateMode(string id, bool isPrivate)
         {
-            var sessionId = Guid.TryParse(id, out var parsedId) ? parsedId : Guid.Empty;
+            var sessionId = ToSessionId(id);
             var gameplaySession = GameplayMonitor[sessionId];
             if (gameplaySession == null)
             {
@@ -157,6 +157,12 @@ namespace garlaria.engine.web.sessions
             return new SessionModel(gameplaySession);
         }
 
+
+        // An id that is no Guid names no session: Guid.Empty is found nowhere
+        private static Guid ToSessionId(string id)
+        {
+            return Guid.TryParse(id, out var sessionId) ? sessionId : Guid.Empty;
+        }
 
         private SessionModel FromData(PlaySessionData data)
         {
