@@ -31,7 +31,7 @@ namespace garlaria.engine.data.catalog
             }
             catch (Exception ex)
             {
-                logger.Warning(ex, $"An unexpected error occurred saving the catalog game ${game.Name}");
+                logger.Warning(ex, $"An unexpected error occurred saving the catalog game {game.Name}");
             }
         }
 
@@ -48,7 +48,7 @@ namespace garlaria.engine.data.catalog
             }
             catch (Exception ex)
             {
-                logger.Warning(ex, $"An unexpected error occurred saving the installed game ${game.FullPath}");
+                logger.Warning(ex, $"An unexpected error occurred saving the installed game {game.FullPath}");
             }
         }
 
@@ -60,7 +60,7 @@ namespace garlaria.engine.data.catalog
             }
             catch (Exception ex)
             {
-                logger.Warning(ex, $"An unexpected error occurred removing the installed game ${game.FullPath}");
+                logger.Warning(ex, $"An unexpected error occurred removing the installed game {game.FullPath}");
             }
         }
 
