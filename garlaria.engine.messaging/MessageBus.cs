@@ -13,7 +13,7 @@ namespace garlaria.engine.messaging
 
             if (sender != null)
             {
-                handlers = handlers.Where(x => (object)x != sender).ToList();
+                handlers = handlers.Where(x => x != sender).ToList();
             }
 
             foreach (IEventHandler<T> handler in handlers)
