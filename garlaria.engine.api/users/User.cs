@@ -17,17 +17,3 @@ namespace garlaria.engine.api.users
         public string Token { get; set; }
     }
 }
-
-namespace garlaria.engine.api.auth
-{
-    public class Secrets
-    {
-        [JsonProperty("clientId")]
-        [Swan.Formatters.JsonPropertyAttribute("clientId", false)]
-        public string ClientId { get; set; }
-
-        [JsonProperty("redirectUrl")]
-        [Swan.Formatters.JsonPropertyAttribute("redirectUrl", false)]
-        public string RedirectUrl { get; set; }
-    }
-}
