@@ -21,7 +21,7 @@ namespace garlaria.engine.thirdparty
         {
             GiantBombRestClient gbClient = new GiantBombRestClient(_token);
 
-            logger.Debug("Attempting to locate \'{GameName}\' on GiantBomb", gameName);
+            logger.Debug("Attempting to locate '{GameName}' on GiantBomb", gameName);
 
             IEnumerable<Game> games = await gbClient.SearchForGamesAsync(gameName, 1, 100, new string[] { "id", "name", "image", "platforms", "deck", "description" });
 
@@ -42,7 +42,7 @@ namespace garlaria.engine.thirdparty
         {
             GiantBombRestClient gbClient = new GiantBombRestClient(_token);
 
-            logger.Debug("Getting details for \'{Id}\' on GiantBomb", id);
+            logger.Debug("Getting details for '{Id}' on GiantBomb", id);
 
             Game g = await gbClient.GetGameAsync(id, new string[] { "id", "name", "image", "platforms", "deck", "description", "genres" });
 
