@@ -22,8 +22,7 @@ namespace garlaria.engine.applications
 
         public override string LoadDescription()
         {
-            var mdlsResult = GetMdlsDescription(appFilePath);
-            return mdlsResult;
+            return GetMdlsDescription(appFilePath);
         }
 
         public override string LoadImage()
@@ -51,7 +50,7 @@ namespace garlaria.engine.applications
         private string GetMdlsDescription(string application)
         {
             var escapedApplication = application.Replace("\"", "\\\"");
-            using var psi = new System.Diagnostics.Process()
+            using var process = new System.Diagnostics.Process()
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo()
                 {
@@ -63,16 +62,16 @@ namespace garlaria.engine.applications
                 }
             };
 
-            psi.Start();
-            var outbut = psi.StandardOutput.ReadToEnd();
-            psi.WaitForExit();
+            process.Start();
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
 
-            if (psi.ExitCode != 0)
+            if (process.ExitCode != 0)
             {
                 return string.Empty;
             }            
             
-            var data = outbut
+            var data = output
                 .Split('\n')
                 .Select(x => x.Trim())
                 .Where(x => !string.IsNullOrWhiteSpace(x))

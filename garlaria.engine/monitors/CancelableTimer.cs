@@ -19,10 +19,6 @@ namespace garlaria.engine.monitors
 
         public Action OnTimerTick { get; set; }
         
-        #region Private Methods
-
-        #endregion
-
         #region Public Methods
 
         private CancelableTimer()

@@ -29,7 +29,7 @@ namespace garlaria.engine.scanning {
 		private Task scanTask;
 		private CancellationToken token;
 		private CancellationTokenSource tokenSource;
-		private readonly IGameFileMatcher matchingProcess;
+		private readonly IGameFileMatcher matcher;
 		private CancelableTimer autoScanTimer;
 		private CancelableTimer startupTimer;
 
@@ -43,15 +43,15 @@ namespace garlaria.engine.scanning {
 		public ScanningEngine()
 		{
 			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux)) {
-				matchingProcess = new WindowsGameFileMatcher();
+				matcher = new WindowsGameFileMatcher();
 			}
 			else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) {
-				matchingProcess = new OSXGameFileMatcher();
+				matcher = new OSXGameFileMatcher();
 			}
-			matchingProcess.GameLocated += (sender, args) => {
+			matcher.GameLocated += (sender, args) => {
 				MessageBus?.SendMessage(args);
 			};
-			matchingProcess.FileChecked += (sender, args) => {
+			matcher.FileChecked += (sender, args) => {
 				currentStatus.EntityName = args.EntityName;
 				MessageBus?.SendMessage(new ProgressUpdatedEventArgs(ProgressType.Scan, currentStatus.CurrentStep, currentStatus.TotalSteps, args.EntityName));
 			};
@@ -80,7 +80,7 @@ namespace garlaria.engine.scanning {
 			if ((token.IsCancellationRequested == false) && token.CanBeCanceled) {
 				tokenSource.Cancel();
 				currentStatus.Cancel();
-				matchingProcess.IsCancelRequested = true;
+				matcher.IsCancelRequested = true;
 				MessageBus?.SendMessage(new ProgressCancelledEventArgs(ProgressType.Scan));
 			}
 		}
@@ -136,12 +136,12 @@ namespace garlaria.engine.scanning {
 		private async Task PerformScan()
 		{
 			currentStatus = ScanProgress.Start();
-			matchingProcess.IsCancelRequested = false;
+			matcher.IsCancelRequested = false;
 			await GameCatalog.Refresh();
 			var drives = MonitoredDrives.Drives;
 			var watch = new Stopwatch();
 			watch.Start();
-			matchingProcess.Initialize(GameCatalog.Games);
+			matcher.Initialize(GameCatalog.Games);
 			MessageBus?.SendMessage(new ProgressStartedEventArgs(ProgressType.Scan));
 			foreach (var drive in drives) {
 				logger.Information($"Scanning drive '{drive.Name}' for installed games");
@@ -164,12 +164,12 @@ namespace garlaria.engine.scanning {
 					}
 					logger.Information($"Scanning all files in '{directory.Name}' for available games");
 					try {
-						matchingProcess.PerformMatch(directory);
+						matcher.PerformMatch(directory);
 					}
 					catch (UnauthorizedAccessException) {
-						logger.Warning($"Got unauthorized access exception on {directory.FullName}.  Falling baack to file system scan.");
+						logger.Warning($"Got unauthorized access exception on {directory.FullName}.  Falling back to file system scan.");
 						try {
-							matchingProcess.PerformRecursiveSlowMatch(directory);
+							matcher.PerformRecursiveSlowMatch(directory);
 						}
 						catch (Exception ex) {
 							logger.Warning(ex, $"Got an error trying to scan {directory.FullName}.  We've done our best effort.  Skipping directory");

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection.Emit;
 
 using garlaria.engine.data.sessions;
 

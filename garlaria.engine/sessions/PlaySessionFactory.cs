@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime;
 using System.Linq;
 
 using garlaria.engine.catalog;

@@ -39,7 +39,7 @@ namespace garlaria.engine.monitors.process
                 var     pid       = process.Groups[1].Value;
                 string  fullPath  = process.Groups[5].Value?.Trim();
                 var     rss       = process.Groups[2].Value;
-                DateTime.TryParseExact(process.Groups[4].Value?.Replace("  ", " ").Trim(), DATETIME_FORMAT, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeLocal, out var startDateTimeOffset);
+                DateTime.TryParseExact(process.Groups[4].Value?.Replace("  ", " ").Trim(), DATETIME_FORMAT, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeLocal, out var startDateTime);
                 
                 int processId;
                 if (!int.TryParse(pid, out processId))
@@ -51,7 +51,7 @@ namespace garlaria.engine.monitors.process
 
                 try
                 {
-                    processInfoObjects.Add(new OSXProcessInfo(processId, fullPath, startDateTimeOffset.ToUniversalTime(), long.Parse(rss), args));
+                    processInfoObjects.Add(new OSXProcessInfo(processId, fullPath, startDateTime.ToUniversalTime(), long.Parse(rss), args));
                 }
                 catch (Win32Exception) {}
                 

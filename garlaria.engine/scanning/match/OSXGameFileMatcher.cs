@@ -22,10 +22,6 @@ namespace garlaria.engine.scanning.match
 
         #endregion
 
-        #region Constructor
-
-        #endregion
-
         #region IGameFileMatcher Implementation
 
         public bool IsCancelRequested { get; set; }

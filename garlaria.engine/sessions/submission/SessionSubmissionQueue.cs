@@ -129,7 +129,6 @@ namespace garlaria.engine.sessions.submission {
 					queue.Enqueue(session);
 					Thread.Sleep(1000);
 				}
-				session = null;
 			}
 			logger.Information("Session submission queue stopped");
 		}
