@@ -1,7 +1,3 @@
-using EmbedIO;
-using EmbedIO.Routing;
-using EmbedIO.WebApi;
-
 namespace garlaria.engine.web
 {
     public class HealthCheckModel

@@ -38,7 +38,7 @@ namespace garlaria.engine.web
         }
 
         [Route(HttpVerbs.Get, "/settings")]
-        public ApplicationSettingsData GetScanStatus(WebServer server, HttpListenerContext context)
+        public ApplicationSettingsData GetSettings(WebServer server, HttpListenerContext context)
         {
             return Adapter.Get();
         }
@@ -168,7 +168,7 @@ namespace garlaria.engine.web
         }
 
         [Route(HttpVerbs.Put, "/settings/autoscan/{interval}")]
-        public ApplicationSettingsData AuotScanIntervalUpdate(int interval)
+        public ApplicationSettingsData AutoScanIntervalUpdate(int interval)
         {
             ApplicationSettingsData settings = Adapter.Get();
 

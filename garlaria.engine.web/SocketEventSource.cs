@@ -9,7 +9,6 @@ using garlaria.engine.settings.events;
 using garlaria.engine.system;
 using garlaria.engine.web.catalog;
 using garlaria.engine.web.sessions;
-using StatusChangeArgs = garlaria.engine.system.StatusChangeEventArgs;
 
 namespace garlaria.engine.web
 {
@@ -66,7 +65,7 @@ namespace garlaria.engine.web
             SessionMessageReceived?.Invoke(this, json);
         }
 
-        void IEventHandler<StatusChangeArgs>.HandleMessage(StatusChangeArgs message)
+        void IEventHandler<StatusChangeEventArgs>.HandleMessage(StatusChangeEventArgs message)
         {
             SendMessage(message, "STATUS", StatusMessageReceived);
         }

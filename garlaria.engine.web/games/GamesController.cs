@@ -37,7 +37,7 @@ namespace garlaria.engine.web.games
             var game = await Api.GetExternal(id);
             if (game == null)
             {
-                logger.Information($"No game exists with an external id of ${id}.  Creating a new one now.");
+                logger.Information($"No game exists with an external id of {id}.  Creating a new one now.");
                 var igdb = await Api.GetIgdbGame(id);
                 game = new Game
                 {
@@ -71,7 +71,7 @@ namespace garlaria.engine.web.games
 
             if (success.Success)
             {
-                MessageBus?.SendMessage<StartScanEventArgs>(new StartScanEventArgs(), null);
+                MessageBus?.SendMessage(new StartScanEventArgs());
             }
 
             HttpContext.Response.StatusCode = success.Code;

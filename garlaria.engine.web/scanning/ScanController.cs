@@ -30,11 +30,11 @@ namespace garlaria.engine.web.scanning
         {
             if (shouldRun)
             {
-                MessageBus?.SendMessage<StartScanEventArgs>(new StartScanEventArgs(), null);
+                MessageBus?.SendMessage(new StartScanEventArgs());
             }
             else
             {
-                MessageBus?.SendMessage<StopScanEventArgs>(new StopScanEventArgs(), null);
+                MessageBus?.SendMessage(new StopScanEventArgs());
             }
 
             return true;

@@ -26,7 +26,7 @@ namespace garlaria.engine.web.sessions
 
         public IGameplayMonitor GameplayMonitor { get; set; }
 
-        public SessionsController() : base()
+        public SessionsController()
         {
             Adapter = ServiceContainer.Instance.Resolve<ISessionAdapter>();
             CatalogAdapter = ServiceContainer.Instance.Resolve<ICatalogAdapter>();
@@ -97,8 +97,8 @@ namespace garlaria.engine.web.sessions
                     $"The session must be set to {SessionStatus.Complete} to submit.  It is currently {(SessionStatus)session.Status}");
             }
 
-            var dataSession = PlaySessionFactory.Create(session);
-            SessionSubmissionQueue.SubmitSession(dataSession);
+            var playSession = PlaySessionFactory.Create(session);
+            SessionSubmissionQueue.SubmitSession(playSession);
         }
 
         [Route(HttpVerbs.Put, "/sessions/{id}/comments")]

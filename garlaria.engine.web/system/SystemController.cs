@@ -10,6 +10,7 @@ using EmbedIO.WebApi;
 using garlaria.engine;
 using garlaria.engine.messaging;
 using garlaria.engine.monitors.process;
+using garlaria.engine.status;
 using garlaria.engine.system;
 
 namespace garlaria.engine.web.system
@@ -17,14 +18,14 @@ namespace garlaria.engine.web.system
     public class SystemController : WebApiController
     {
         private readonly INativeMethods NativeMethods;
-        private readonly status.ISystemStatusEngine SystemStatus;
+        private readonly ISystemStatusEngine SystemStatus;
         private readonly IProcessHelper ProcessHelper;
         private readonly ISystemInfoProvider SystemInfoProvider;
 
         public SystemController()
         {
             NativeMethods = ServiceContainer.Instance.Resolve<INativeMethods>();
-            SystemStatus = ServiceContainer.Instance.Resolve<status.ISystemStatusEngine>();
+            SystemStatus = ServiceContainer.Instance.Resolve<ISystemStatusEngine>();
             ProcessHelper = ServiceContainer.Instance.Resolve<IProcessHelper>();
             SystemInfoProvider = ServiceContainer.Instance.Resolve<ISystemInfoProvider>();
         }
@@ -56,15 +57,15 @@ namespace garlaria.engine.web.system
         [Route(HttpVerbs.Get, "/system/drives")]
         public List<DriveModel> GetDrives()
         {
-            Func<DriveInfo, bool> osSpecificFnc = d => true;
+            Func<DriveInfo, bool> osSpecificFilter = d => true;
             if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
-                osSpecificFnc = d => !d.Name.StartsWith("/System") && !d.Name.StartsWith("/private") && !d.Name.StartsWith("/Volumes/Recovery");
+                osSpecificFilter = d => !d.Name.StartsWith("/System") && !d.Name.StartsWith("/private") && !d.Name.StartsWith("/Volumes/Recovery");
             }
             return DriveInfo.GetDrives()
                 .Where(d => d.IsReady)
                 .Where(d => d.DriveType == DriveType.Fixed)
-                .Where(osSpecificFnc)
+                .Where(osSpecificFilter)
                 .Select(d => new DriveModel(d)).ToList();
         }
 

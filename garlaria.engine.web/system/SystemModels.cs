@@ -61,9 +61,9 @@ namespace garlaria.engine.web.system
 
                 if (appIndex >= 0)
                 {
-                    var appIndex2 = processInfo.FullName.LastIndexOf(System.IO.Path.DirectorySeparatorChar, appIndex);
+                    var separatorIndex = processInfo.FullName.LastIndexOf(System.IO.Path.DirectorySeparatorChar, appIndex);
 
-                    ExtendedPath = processInfo.FullName.Substring(appIndex2 >= 0 ? appIndex2 + 1 : 0);
+                    ExtendedPath = processInfo.FullName.Substring(separatorIndex >= 0 ? separatorIndex + 1 : 0);
                     Bundle = info.Bundle.Substring(info.Bundle.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                     Name = Bundle;
 

@@ -9,18 +9,18 @@ namespace garlaria.engine.web.thirdparty
 {
     public class GiantBombController : WebApiController
     {
-        private GiantBombAdapter giantBombAdapater =  new GiantBombAdapter("YOUR_GIANTBOMB_API_KEY");
+        private GiantBombAdapter giantBombAdapter = new GiantBombAdapter("YOUR_GIANTBOMB_API_KEY");
 
         [Route(HttpVerbs.Get, "/giantbomb/search/{name}")]
         public async Task<List<ThirdPartyGame>> Search(string name)
         {
-            return await giantBombAdapater.Search(name);
+            return await giantBombAdapter.Search(name);
         }
 
         [Route(HttpVerbs.Get, "/giantbomb/{id}")]
         public async Task<ThirdPartyGame> Get(int id)
         {
-            return await giantBombAdapater.Get(id);
+            return await giantBombAdapter.Get(id);
         }
     }
 }
