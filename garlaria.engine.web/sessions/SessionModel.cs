@@ -42,7 +42,7 @@ namespace garlaria.engine.web.sessions
             {
                 Game = new Game
                 {
-                    BoxArt = data.Game.BoxArt.ToString(),
+                    BoxArt = data.Game.BoxArt,
                     Name = data.Game.Name,
                     Id = data.Game.Id
                 };
@@ -69,7 +69,7 @@ namespace garlaria.engine.web.sessions
             {
                 this.Game = new Game
                 {
-                    BoxArt = session.Game.BoxArt.ToString(),
+                    BoxArt = session.Game.BoxArt,
                     Name = session.Game.Name,
                     Id = session.Game.GameId
                 };
