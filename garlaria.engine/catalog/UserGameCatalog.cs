@@ -79,11 +79,10 @@ namespace garlaria.engine.catalog
             return Games.ContainsKey(game.Key);
         }
 
-        public InstalledGame IsGameMismatchedInCatalog(InstalledGame game)
+        public InstalledGame GetMismatchedGameInCatalog(InstalledGame game)
         {
-            var gameInstance = this.Games.Values.FirstOrDefault(g =>
+            return this.Games.Values.FirstOrDefault(g =>
                 g.FullName.Equals(game.FullName, StringComparison.InvariantCultureIgnoreCase));
-            return gameInstance;
         }
 
         public List<InstalledGameData> ToConfiguration()
@@ -160,7 +159,7 @@ namespace garlaria.engine.catalog
             else if (message.Action == InstalledGameActions.Created)
             {
                 // Handle the case where the user installs the game, enters the wrong directory, and then installs it in a new directory.
-                var existingMatchedGame = this.IsGameMismatchedInCatalog(message.InstalledGame);
+                var existingMatchedGame = this.GetMismatchedGameInCatalog(message.InstalledGame);
                 if (existingMatchedGame != null)
                 {
                     RemoveGameFromLocalCatalog(existingMatchedGame);

@@ -28,8 +28,7 @@ namespace garlaria.engine.scanning {
 		public double PercentComplete {
 			get {
 				if (TotalSteps != 0) {
-					var progress = Convert.ToDouble(CurrentStep) / Convert.ToDouble(TotalSteps) * 100;
-					return progress;
+					return Convert.ToDouble(CurrentStep) / Convert.ToDouble(TotalSteps) * 100;
 				}
 				return 0;
 			}
