@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Timers;
 
 namespace garlaria.engine.monitors
